@@ -2,6 +2,7 @@ namespace ZenteNix.CymeLix
 {
     using System;
     using System.Collections;
+    using System.Collections.Generic;
     using MiniJSON;
     using System.Text;
     using UnityEngine.Networking;
