@@ -169,7 +169,7 @@ namespace ZenteNix.CymeLix
 					result.Error = request.error;
 
 					Dictionary<string, object> resultJson = Json.Deserialize(request.text) as Dictionary<string, object>;
-					if(resultJson == null || resultJson["Status"] == null || (this.ExpectsData && resultJson["Data"] == null))
+					if(resultJson == null || !resultJson.ContainsKey("Status") || resultJson["Status"] == null || (this.ExpectsData && (!resultJson.ContainsKey("Data") || resultJson["Data"] == null)))
 					{
 						result.Error = "Malformed response";
 					}

@@ -15,7 +15,7 @@ namespace ZenteNix.JsonUtil {
 			return value is long ? (int) (long) value : (int) value;
 		}
 
-		public static double CastDouble(System.Object value)
+		public static double CastDouble(this System.Object value)
 		{
 			// A boxed int or float throws InvalidCastException here. Only long or double unbox.
 			return value is long ? (double) (long) value : (double) value;

@@ -262,7 +262,7 @@ namespace ZenteNix.LocalNotifications
 		{
 			// Future notifications sort ahead of past ones, and then by their index in Priorities.
 			// Each group then keeps its first count future notifications.
-			return source.GroupBy(selector).SelectMany(x => x.OrderBy(y => !IsInFuture(y)).ThenBy(y => _settings.Priorities.IndexOf(y.ReferenceName)).TakeWhile((y, i) => !IsInFuture(y) || i < count));
+			return source.GroupBy(selector).SelectMany(x => x.OrderBy(y => !IsInFuture(y)).ThenBy(y => _settings.Priorities.IndexOf(y.ReferenceName)).Where((y, i) => !IsInFuture(y) || i < count));
 		}
 
 		private IEnumerable<Notification> GetPastNotifications(IEnumerable<Notification> source)

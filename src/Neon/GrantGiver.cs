@@ -72,7 +72,7 @@ namespace ZenteNix.Neon
 
 			// Decreases are allowed so absolute grants and negative quantities can lower the
 			// total.
-			player.Progression.Experience.SetTotalProgressPoints(finalAmount, allowDecreases: true);
+			player.Progression.Experience.SetTotalProgressPoints(finalAmount);
 		}
 		
 		private static void GrantVip(int amount, bool absolute)
@@ -81,7 +81,7 @@ namespace ZenteNix.Neon
 
 			var finalAmount = (absolute ? 0 : player.Progression.Vip.TotalProgressPoints) + amount;
 
-			player.Progression.Vip.SetTotalProgressPoints(finalAmount, allowDecreases: true);
+			player.Progression.Vip.SetTotalProgressPoints(finalAmount);
 		}
 	}
 }

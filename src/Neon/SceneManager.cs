@@ -4,6 +4,7 @@ namespace ZenteNix.Neon
     using System.Linq;
     using UnityEngine;
     using UnityEngine.SceneManagement;
+    using ZenteNix.UnityUtilities;
 
     /// <summary>
     /// Stacks three UI layers and fills them in a fixed order: the loading scene, then each
