@@ -31,6 +31,9 @@ static class Program
 		}
 
 		Host.Out = Console.Out;
+		// The game's products as the Google Play stand-in lists them (its purchases stay unpaid).
+		Prime31.GoogleIAB.Catalogue.Add(new Prime31.GoogleSkuInfo { productId = "coins_small", title = "5,000 Coins", price = "$1.99" });
+		Prime31.GoogleIAB.Catalogue.Add(new Prime31.GoogleSkuInfo { productId = "coins_large", title = "15,000 Coins", price = "$4.99" });
 		Scenes.Register(settings);
 		Host.StartScene("Startup");
 

@@ -14,7 +14,7 @@ public class HostSettings
 	public float SplashTime = 1f;
 }
 
-public static class Scenes
+public static partial class Scenes
 {
 	// The prefabs that the code spawns; made by the first scene built.
 	public static GameObject LoadingVeil, GrantResultDialog, AlertDialog, OutOfCoinsDialog, RatingDialog, AdjustPrefab;
@@ -25,7 +25,7 @@ public static class Scenes
 		Host.RegisterScene("Startup", () => Startup(settings));
 		Host.RegisterScene("Loading", () => Label("LoadingText", null, "Loading..."));
 		Host.RegisterScene("Header", Header);
-		Host.RegisterScene("Lobby", () => Label("Title", null, "LOBBY"));
+		RegisterMachines();
 	}
 
 	static void Startup(HostSettings s)

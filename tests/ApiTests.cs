@@ -1,52 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 using ZenteNix.CymeLix;
 
 namespace ZenteNix.Tests
 {
-	// The server stand-in, started once for the class with a config and a grants file.
-	public class ServerFixture : IDisposable
-	{
-		public readonly string Url, Cert;
-		readonly Process _server = new Process();
-		readonly string _dir = Path.Combine(Path.GetTempPath(), "cymelix-" + Guid.NewGuid().ToString("N"));
-
-		public ServerFixture()
-		{
-			Directory.CreateDirectory(_dir);
-			string config = Path.Combine(_dir, "config.json"), grants = Path.Combine(_dir, "grants.json");
-			File.WriteAllText(config, "{\"Theme\":\"neon\",\"Bonus\":\"daily\"}");
-			File.WriteAllText(grants, "[{\"GrantId\":\"g1\",\"Type\":\"coins\",\"SubType\":\"relative\",\"Quantity\":100},"
-				+ "{\"GrantId\":\"g2\",\"Type\":\"spins\",\"SubType\":\"absolute\",\"Quantity\":5}]");
-			int port = ApiTests.FreePort();
-			string exe = Path.Combine(Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location), "../../../../stubs/Server/bin/Debug/net48/Server.exe");
-			_server.StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {port} \"{config}\" \"{grants}\" \"{_dir}\"") { UseShellExecute = false, RedirectStandardOutput = true };
-			var ready = new ManualResetEvent(false);
-			_server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("listening")) ready.Set(); };
-			_server.Start();
-			_server.BeginOutputReadLine();
-			if (!ready.WaitOne(60000)) throw new Exception("server stand-in did not start");
-			Url = "http://127.0.0.1:" + port + "/";
-			Cert = File.ReadAllText(Path.Combine(_dir, "cert.b64"));
-		}
-
-		public void Dispose()
-		{
-			_server.Kill();
-			_server.WaitForExit();
-			Directory.Delete(_dir, true);
-		}
-	}
-
 	public class ApiTests : IClassFixture<ServerFixture>
 	{
 		readonly ServerFixture _server;

@@ -123,19 +123,24 @@ namespace ZenteNix.Neon {
                 }
                 _syncing = false;
                 if (success) {
-                    if (data != null) {
-                        Player.Instance.MergeFromJson(data, _baseRemoteState);
-                    }
-                    _baseRemoteState = Player.Instance.SerializeBaseRemoteState();
-                    // Saves the merged player and sends it back.
-                    _dirty = _remoteDirty = true;
+                    Merge(data);
                 }
             });
         }
 
+        void Merge(object data) {
+            if (data != null) {
+                Player.Instance.MergeFromJson(data, _baseRemoteState);
+            }
+            _baseRemoteState = Player.Instance.SerializeBaseRemoteState();
+            // Saves the merged player and sends it back.
+            _dirty = _remoteDirty = true;
+        }
+
         void Push(ICloudStorageProvider provider) {
             // One write at a time; changes made meanwhile go in the next one. A refused write
-            // (e.g. writes not yet allowed) is retried only after the next Remote change.
+            // (e.g. writes not yet allowed) is retried only after the next Remote change; a
+            // conflict (stale write token) brings the cloud save, which is merged and sent again.
             _remoteDirty = false;
             _syncing = true;
             provider.SetData(Player.Instance.SerializeToJson(SerializationType.Remote), (success, data) => {
@@ -145,6 +150,8 @@ namespace ZenteNix.Neon {
                 _syncing = false;
                 if (success) {
                     _baseRemoteState = Player.Instance.SerializeBaseRemoteState();
+                } else if (data != null) {
+                    Merge(data);
                 }
             });
         }

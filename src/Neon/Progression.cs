@@ -26,6 +26,19 @@ namespace ZenteNix.Neon {
         void Awake() {
             _experience.Dirtied += OnStatDirtied;
             _vip.Dirtied += OnStatDirtied;
+            _experience.ProgressChanged += (s, e) => GiveLevelRewards(_experience, e);
+            _vip.ProgressChanged += (s, e) => GiveLevelRewards(_vip, e);
+        }
+
+        // Each level reached gives its rewards; a merge (immediate) brings levels rewarded elsewhere.
+        void GiveLevelRewards(LevelableStat stat, LevelableStat.ProgressChangedEventArgs e) {
+            for (int level = e.OldLevel + 1; level <= e.NewLevel && !e.Immediate; level++) {
+                foreach (var reward in stat.GetRewardsForLevel(level) ?? new Reward[0]) {
+                    if (reward.Type == "coins") GetComponent<Wallet>().ModifyDeltaCoins(reward.Amount, "LevelUp");
+                    else if (reward.Type == "xp") _experience.TotalProgressPoints += reward.Amount;
+                    else if (reward.Type == "vip") _vip.TotalProgressPoints += reward.Amount;
+                }
+            }
         }
 
         void OnStatDirtied(object sender, DirtiedEventArgs e) {

@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): log-in as a local user; app events are printed.
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
@@ -31,9 +32,13 @@ namespace Facebook.Unity
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
+		// Like the SDK, the log-in is kept on the device until log-out.
+		static string TokenFile => Path.Combine(Application.persistentDataPath, "facebook-token");
+
 		public static void Init(InitDelegate onInitComplete)
 		{
 			IsInitialized = true;
+			if (File.Exists(TokenFile)) AccessToken.CurrentAccessToken = new AccessToken { UserId = LocalUserId, TokenString = File.ReadAllText(TokenFile) };
 			if (onInitComplete != null) onInitComplete();
 		}
 
@@ -42,10 +47,15 @@ namespace Facebook.Unity
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			AccessToken.CurrentAccessToken = new AccessToken { UserId = LocalUserId, TokenString = Guid.NewGuid().ToString("N") };
+			File.WriteAllText(TokenFile, AccessToken.CurrentAccessToken.TokenString);
 			if (callback != null) callback(new LoginResult());
 		}
 
-		public static void LogOut() { AccessToken.CurrentAccessToken = null; }
+		public static void LogOut()
+		{
+			AccessToken.CurrentAccessToken = null;
+			File.Delete(TokenFile);
+		}
 
 		public static void LogPurchase(float amount, string currency)
 		{

@@ -45,7 +45,7 @@ namespace Prime31
 
 	public static class GoogleIAB
 	{
-		/// <summary>Products on sale; empty unless a test fills it.</summary>
+		/// <summary>Products on sale; empty unless a test (or the start program) fills it.</summary>
 		public static readonly List<GoogleSkuInfo> Catalogue = new List<GoogleSkuInfo>();
 		/// <summary>Set by a test: the next purchaseProduct is paid (used up by that purchase).</summary>
 		public static bool PayNextPurchase;

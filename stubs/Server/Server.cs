@@ -1,5 +1,6 @@
 // Stand-in for the game's backend server, as the client in src/CymeLix calls it: GetConfig,
-// GetGrants, RedeemGrants, GetUserData, SetUserData. State is kept in memory for one run.
+// GetGrants, RedeemGrants, GetUserData, SetUserData. The user data is kept in <certdir>/users.json
+// across runs (as a backend keeps the cloud saves); other state in memory for one run.
 //
 // Usage: mono Server.exe <port> <config.json> <grants.json> <certdir>
 //   config.json: {"name": "string value", ...}, re-read on each GetConfig.
@@ -31,7 +32,7 @@ static class Server
 	static readonly Dictionary<string, HashSet<string>> Redeemed = new Dictionary<string, HashSet<string>>();
 	// AuthProvider/FBID -> {write token, user data JSON string}
 	static readonly Dictionary<string, string[]> Users = new Dictionary<string, string[]>();
-	static string _configPath, _grantsPath;
+	static string _configPath, _grantsPath, _usersPath;
 	static RSACryptoServiceProvider _rsa;
 
 	static int Main(string[] args)
@@ -44,6 +45,10 @@ static class Server
 		_configPath = args[1];
 		_grantsPath = args[2];
 		_rsa = MakeCertificate(args[3]);
+		_usersPath = Path.Combine(args[3], "users.json");
+		if (File.Exists(_usersPath))
+			foreach (var u in (Dictionary<string, object>)Json.DeserializeObject(File.ReadAllText(_usersPath)))
+				Users[u.Key] = ((object[])u.Value).Cast<string>().ToArray();
 		string url = "http://127.0.0.1:" + int.Parse(args[0]) + "/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(url);
@@ -130,6 +135,7 @@ static class Server
 						user[0] = Guid.NewGuid().ToString();
 						user[1] = Str(req, "UserData");
 						Users[who] = user;
+						File.WriteAllText(_usersPath, Json.Serialize(Users));
 					}
 					data = UserAnswer(user);
 					break;
