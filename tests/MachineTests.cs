@@ -233,17 +233,17 @@ namespace ZenteNix.Tests
 		public void MachineSpecConfigChangesTheMachineBeforeItStartsAndAMetAdPlacementShowsBeforeTheSpin()
 		{
 			Config("MachineSpec.Cherries", "{\"valid-bets\":[5,25],\"xp-per-bet-coin\":3,\"prizes\":{\"Cherry\":7}}",
-				"Ads.InGame.Enabled", "true", "Ads.InGame.SpinInterval", "2");
+				"Ads.InGame.Enabled", "true", "Ads.InGame.MinSpins", "1");
 			Start();
 			Open();
 			Assert.Equal("BET 5", Text(M + "Bet/Text"));
 			Assert.Equal("Bet x7", Text(M + "Payouts/Cherry"));
 			Click(M + "Bet/Max");
 			Spin();
-			Assert.InRange(Output.IndexOf("[Ad] shown InGame"), 0, Output.IndexOf("[Event] Spin {"));
+			Assert.DoesNotContain("[Ad] shown", Output);
 			Assert.Equal(75, Player.Instance.Progression.Experience.TotalProgressPoints);
 			Spin();
-			Assert.Single(Output.Split('\n'), l => l.Contains("[Ad] shown"));
+			Assert.InRange(Output.IndexOf("[Ad] shown InGame"), Output.IndexOf("[Event] Spin {"), Output.LastIndexOf("[Event] Spin {"));
 		}
 
 		// A machine of symbols A, B and the joker J: reels as strips ("-" a blank) split by ',',

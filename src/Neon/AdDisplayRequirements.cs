@@ -4,7 +4,7 @@ namespace ZenteNix.Neon
 {
 	/// <summary>
 	/// Whether an ad placement may show, from runtime config "Ads.&lt;name&gt;.Enabled" (default off),
-	/// ".MinLevel", ".MinSpins" and ".SpinInterval" (an ad every that many spins, default 1).
+	/// ".MinLevel" and ".MinSpins".
 	/// </summary>
 	public class AdDisplayRequirements : MonoBehaviour
 	{
@@ -23,11 +23,9 @@ namespace ZenteNix.Neon
 				{
 					var config = RuntimeConfiguration.Instance;
 					var player = Player.Instance;
-					var interval = System.Math.Max(1, config.GetIntValue(Key("SpinInterval"), 1));
 					return config.GetBoolValue(Key("Enabled"), false)
 						&& player.Progression.Experience.Level >= config.GetIntValue(Key("MinLevel"), 0)
-						&& player.Statistics.Spins >= config.GetIntValue(Key("MinSpins"), 0)
-						&& player.Statistics.Spins % interval == 0;
+						&& player.Statistics.Spins >= config.GetIntValue(Key("MinSpins"), 0);
 				}
 			}
 

@@ -86,7 +86,6 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random _rng = new System.Random();
-		public static void InitState(int seed) { _rng = new System.Random(seed); }
 		// Max exclusive; with max < min the range is (max, min].
 		public static int Range(int min, int max) { return min < max ? _rng.Next(min, max) : min > max ? _rng.Next(max + 1, min + 1) : min; }
 		// Both ends inclusive.
