@@ -13,7 +13,6 @@ namespace com.adjust.sdk
 		public string AppToken { get; private set; }
 		public AdjustEnvironment Environment { get; private set; }
 		public AdjustLogLevel LogLevel { get; private set; } = AdjustLogLevel.Info;
-		public bool EventBuffering { get; private set; }
 
 		public AdjustConfig(string appToken, AdjustEnvironment environment)
 		{
@@ -22,7 +21,7 @@ namespace com.adjust.sdk
 		}
 
 		public void setLogLevel(AdjustLogLevel logLevel) { LogLevel = logLevel; }
-		public void setEventBufferingEnabled(bool eventBufferingEnabled) { EventBuffering = eventBufferingEnabled; }
+		public void setEventBufferingEnabled(bool eventBufferingEnabled) { }
 	}
 
 	public class AdjustEvent

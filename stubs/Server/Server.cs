@@ -1,6 +1,7 @@
 // Stand-in for the game's backend server, as the client in src/CymeLix calls it: GetConfig,
 // GetGrants, RedeemGrants, GetUserData, SetUserData. The user data is kept in <certdir>/users.json
-// across runs (as a backend keeps the cloud saves); other state in memory for one run.
+// and the redeemed grant ids per InstallId in <certdir>/redeemed.json across runs (as a backend
+// keeps them).
 //
 // Usage: mono Server.exe <port> <config.json> <grants.json> <certdir>
 //   config.json: {"name": "string value", ...}, re-read on each GetConfig.
@@ -32,7 +33,7 @@ static class Server
 	static readonly Dictionary<string, HashSet<string>> Redeemed = new Dictionary<string, HashSet<string>>();
 	// AuthProvider/FBID -> {write token, user data JSON string}
 	static readonly Dictionary<string, string[]> Users = new Dictionary<string, string[]>();
-	static string _configPath, _grantsPath, _usersPath;
+	static string _configPath, _grantsPath, _usersPath, _redeemedPath;
 	static RSACryptoServiceProvider _rsa;
 
 	static int Main(string[] args)
@@ -49,6 +50,10 @@ static class Server
 		if (File.Exists(_usersPath))
 			foreach (var u in (Dictionary<string, object>)Json.DeserializeObject(File.ReadAllText(_usersPath)))
 				Users[u.Key] = ((object[])u.Value).Cast<string>().ToArray();
+		_redeemedPath = Path.Combine(args[3], "redeemed.json");
+		if (File.Exists(_redeemedPath))
+			foreach (var r in (Dictionary<string, object>)Json.DeserializeObject(File.ReadAllText(_redeemedPath)))
+				Redeemed[r.Key] = new HashSet<string>(((object[])r.Value).Cast<string>());
 		string url = "http://127.0.0.1:" + int.Parse(args[0]) + "/";
 		var listener = new HttpListener();
 		listener.Prefixes.Add(url);
@@ -119,6 +124,7 @@ static class Server
 					// Answers with Status only: the request expects no Data.
 					foreach (object id in (IEnumerable<object>)req["GrantIds"])
 						RedeemedBy(installId).Add(Convert.ToString(id));
+					File.WriteAllText(_redeemedPath, Json.Serialize(Redeemed));
 					break;
 				case "GetUserData":
 					data = UserAnswer(User(who));

@@ -234,7 +234,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) => Engine.Stop(c => ReferenceEquals(c.owner, this) && c.name == methodName);
 		public void StopCoroutine(IEnumerator routine) => Engine.Stop(c => ReferenceEquals(c.owner, this) && c.routine == routine);
 		public void StopCoroutine(Coroutine routine) => Engine.Stop(c => c == routine);
-		public void StopAllCoroutines() => Engine.Stop(c => ReferenceEquals(c.owner, this));
 	}
 
 	public class ScriptableObject : Object

@@ -9,7 +9,6 @@ namespace UnityEngine.SceneManagement
 	{
 		internal SceneData data;
 		public string name => data?.name;
-		public bool IsValid() => data != null;
 		public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Select(t => t.go).ToArray();
 	}
 

@@ -30,8 +30,6 @@ namespace UnityEngine.Events
 		}
 
 		public void AddListener(UnityAction call) { Listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
-		public void RemoveAllListeners() { Listeners.Clear(); }
 
 		// Like Unity: persistent calls first (skipping destroyed targets), then runtime listeners.
 		public void Invoke()
@@ -109,20 +107,15 @@ namespace UnityEngine
 		public static AudioClip Create(string name, float length) { return new AudioClip { name = name, length = length }; }
 	}
 
-	// Records "Play(clip)", "Stop", "PlayOneShot(clip)"; a clip plays for its length on game time, or until stopped when looping.
+	// Records "Play(clip)", "Stop", "PlayOneShot(clip)".
 	public class AudioSource : MonoBehaviour
 	{
 		public AudioClip clip;
 		public bool loop;
-		public float volume = 1f;
 		[NonSerialized] public readonly List<string> Calls = new List<string>();
-		[NonSerialized] bool _playing;
-		[NonSerialized] float _start;
 
-		public bool isPlaying { get { return _playing && clip != null && (loop || Time.time - _start < clip.length); } }
-
-		public void Play() { Calls.Add("Play(" + (clip != null ? clip.name : "") + ")"); _playing = true; _start = Time.time; }
-		public void Stop() { Calls.Add("Stop"); _playing = false; }
+		public void Play() { Calls.Add("Play(" + (clip != null ? clip.name : "") + ")"); }
+		public void Stop() { Calls.Add("Stop"); }
 		public void PlayOneShot(AudioClip clip) { Calls.Add("PlayOneShot(" + (clip != null ? clip.name : "") + ")"); }
 	}
 
