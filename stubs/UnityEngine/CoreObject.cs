@@ -68,12 +68,8 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			if (typeof(Transform).IsAssignableFrom(type)) return Engine.SwapTransform(this, type);
-			foreach (var a in type.GetCustomAttributes(true).Where(a => a.GetType().Name.StartsWith("RequireComponent")))
-				foreach (var f in a.GetType().GetFields())
-				{
-					var rt = f.GetValue(a) as Type;
-					if (rt != null && GetComponent(rt) == null) AddComponent(rt);
-				}
+			foreach (RequireComponent a in type.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(a.m_Type0) == null) AddComponent(a.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			comps.Add(c);

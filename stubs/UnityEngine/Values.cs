@@ -94,12 +94,8 @@ namespace UnityEngine
 
 	public struct Keyframe
 	{
-		public float time, value, inTangent, outTangent;
-		public Keyframe(float time, float value) : this(time, value, 0, 0) { }
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-		}
+		public float time, value;
+		public Keyframe(float time, float value) { this.time = time; this.value = value; }
 	}
 
 	[Serializable]
@@ -119,7 +115,7 @@ namespace UnityEngine
 
 		public int length { get { return m_Keys.Length; } }
 
-		// Hermite between keys using their tangents; clamped to the end values outside.
+		// Eases between keys with flat tangents; clamped to the end values outside.
 		public float Evaluate(float t)
 		{
 			int n = m_Keys.Length;
@@ -129,11 +125,8 @@ namespace UnityEngine
 			int i = 0;
 			while (t >= m_Keys[i + 1].time) i++;
 			Keyframe k0 = m_Keys[i], k1 = m_Keys[i + 1];
-			float dt = k1.time - k0.time, s = (t - k0.time) / dt;
-			float m0 = k0.outTangent * dt, m1 = k1.inTangent * dt;
-			if (float.IsInfinity(m0) || float.IsInfinity(m1)) return k0.value; // stepped
-			float s2 = s * s, s3 = s2 * s;
-			return (2 * s3 - 3 * s2 + 1) * k0.value + (s3 - 2 * s2 + s) * m0 + (-2 * s3 + 3 * s2) * k1.value + (s3 - s2) * m1;
+			float s = (t - k0.time) / (k1.time - k0.time);
+			return k0.value + (k1.value - k0.value) * s * s * (3 - 2 * s);
 		}
 	}
 }
