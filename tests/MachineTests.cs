@@ -84,6 +84,11 @@ namespace ZenteNix.Tests
 
 			Open();
 			Assert.Contains("[button] " + Header + "LobbyButton", Texts());
+
+			// An order with a bad entry keeps the default one.
+			RuntimeConfiguration.Instance.AllValues["Lobby.MachineOrder"] = "[{\"machine-id\":\"Sevens\",\"required-level\":5},{\"machine-id\":\"Cherries\"}]";
+			BackToLobby();
+			Assert.Equal(new[] { "Cherries(Clone)", "Sevens(Clone)", "ComingSoon" }, Order());
 		}
 
 		[Fact]
@@ -202,6 +207,12 @@ namespace ZenteNix.Tests
 			Assert.True(Host.RunUntil(() => Output.Split('\n').Count(l => l.Contains("[Event] RatingFlowShown")) == prompts, 5), Output);
 			Assert.Contains(Dialogs + "RatingDialog(Clone)/Message: Enjoying Neon? Please rate us!", Texts());
 			Assert.Equal(Player.Instance.Wallet.Coins, Number(Header + "Coins"));
+			// A jackpot that no win fits stays for a later spin.
+			var xp = Player.Instance.Progression.Experience;
+			xp.TotalProgressPoints = xp.GetTotalPointsForLevel(2) - 10;
+			Player.Instance.JackpotSchedule.ScheduleJackpot(1, 100000, -1);
+			Spin();
+			Assert.Equal(1, Player.Instance.JackpotSchedule.GetJackpotsRemaining(1));
 			Assert.Single(Output.Split('\n'), l => l.Contains("[Event] Jackpot"));
 		}
 

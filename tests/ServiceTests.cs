@@ -89,12 +89,12 @@ namespace ZenteNix.Tests
 			Assert.Contains(Header + "FacebookButton/Text: LOG OUT", Texts());
 			Player.Instance.Progression.Experience.TotalProgressPoints = 150;
 			Player.Instance.JackpotSchedule.RedeemJackpot(1);
-			Host.Wait(.3f);
-			Assert.Null(Cloud().Data);
-			// Writes are allowed from the next start on; the log-in is kept.
+			// With no days to wait, writes are allowed at once; the log-in is kept at the next start, which writes again.
+			Assert.True(Host.RunUntil(() => Cloud().Data != null && (long)At(Cloud().Data, "progression", "experience", "level") == 1, 10), Output);
+			var written = Cloud().WriteToken;
 			Restart();
 			Assert.Contains(Header + "FacebookButton/Text: LOG OUT", Texts());
-			Assert.True(Host.RunUntil(() => Cloud().Data != null, 10));
+			Assert.True(Host.RunUntil(() => Cloud().WriteToken != written, 10));
 			var saved = Cloud();
 			Assert.Equal(new object[] { 1L, .25, 1L }, new[] { At(saved.Data, "progression", "experience", "level"), At(saved.Data, "progression", "experience", "progress"),
 				At(saved.Data, "jackpot-schedule", "jackpot-counts", "1") });

@@ -41,6 +41,20 @@ namespace ZenteNix.Tests
 			var marks = new[] { "scene Lobby has", "[CymeLix] Request", "[CymeLix] Response", "[Facebook] ActivateApp", "[Adjust] start", "[Event] Loaded {\"Time\":", "[Event] Lobby {}" }
 				.Select(m => Output.IndexOf(m)).ToArray();
 			Assert.True(marks[0] >= 0 && marks.SequenceEqual(marks.OrderBy(i => i)), Output);
+
+			// A scene's manifest, stretched over its parent, brings its content into the loaded root.
+			Host.RegisterScene("Manifested", () =>
+			{
+				var manifest = new GameObject("Manifest", typeof(RectTransform), typeof(SceneManifest)).GetComponent<RectTransform>();
+				manifest.SetParent(new GameObject("Canvas", typeof(RectTransform)).transform, false);
+				manifest.anchorMin = Vector2.zero;
+				manifest.anchorMax = Vector2.one;
+				var title = new GameObject("Title", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+				title.text = "HERE";
+				title.transform.SetParent(manifest, false);
+			});
+			Object.FindObjectOfType<SceneManager>().ChangeActiveScene("Manifested");
+			Assert.True(Host.RunUntil(() => Texts().Contains("Canvas/Scenes/SceneLayer/Manifested/Title: HERE"), 5), string.Join("\n", Texts()));
 		}
 
 		[Fact]

@@ -245,13 +245,12 @@ namespace ZenteNix.LocalNotifications
 
 				if (_settings.MaximumPerHour >= 0)
 				{
-					// The hour key is day of month times 24 plus hour. Day 3 at 14:00 gives
-					// 3*24+14 = 86.
-					notifications = LimitBySelector (notifications, _settings.MaximumPerHour, x => x.Time.Day * 24 + x.Time.Hour).ToList();
+					// The hour key is the date and hour, so each hour of each day counts apart.
+					notifications = LimitBySelector (notifications, _settings.MaximumPerHour, x => x.Time.Date.AddHours(x.Time.Hour)).ToList();
 				}
 				if (_settings.MaximumPerDay >= 0)
 				{
-					notifications = LimitBySelector (notifications, _settings.MaximumPerDay, x => x.Time.Day).ToList();
+					notifications = LimitBySelector (notifications, _settings.MaximumPerDay, x => x.Time.Date).ToList();
 				}
 
 				_activeNotifications = notifications.ToList();

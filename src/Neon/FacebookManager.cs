@@ -70,8 +70,11 @@ namespace ZenteNix.Neon
 						{ "Source", source }
 					});
 
-					// set the cloud-storage provider to facebook
-					_cloudStorageProvider = new FacebookCloudStorageProvider();
+					// set the cloud-storage provider to facebook, writing as Initialize allows
+					_cloudStorageProvider = new FacebookCloudStorageProvider
+					{
+						WriteAllowed = (DateTime.UtcNow >= Player.Instance.Identity.FirstRunTime + TimeSpan.FromDays(RuntimeConfiguration.Instance.GetDoubleValue("Facebook.MinDaysInstalledForWrite", 1.0)))
+					};
 					_persistenceTracker.CloudStorageProvider = _cloudStorageProvider;
 				}
 

@@ -131,6 +131,16 @@ namespace ZenteNix.Neon {
         }
         
         /// <summary>
+        /// The jackpot that RedeemJackpot would return next, without consuming it.
+        /// </summary>
+        public JackpotAppointment PeekJackpot(int level = -1) {
+            int playerLevel = level < 0 ? Player.Instance.Progression.Experience.Level : level;
+            var redeemed = _jackpotCounts.GetValue(playerLevel, 0);
+            var appts = _fixedAppointments.Concat(_scheduledAppts).Where(x => x.Level == playerLevel).ToArray();
+            return appts.Length > redeemed ? appts[redeemed] : null;
+        }
+        
+        /// <summary>
         /// Consumes a jackpot appointment and returns the jackpot to award. 
         /// </summary>
         public JackpotAppointment RedeemJackpot(int level = -1) {

@@ -189,10 +189,9 @@ namespace ZenteNix.Neon {
                 if (remoteLevelData.Value > _level.Value ||
                     (remoteLevelData.Value == _level.Value && remoteProgressPoints > TotalProgressPoints)) {
                     var oldLevel = _level.Value;
-                    _level.Value = remoteLevelData.Value;
-                    // Old progress is read after the level changes but before the points do, so it
-                    // is measured against the remote level.
+                    // Old progress is read before the level and the points change.
                     var oldLevelProgress = CurrentLevelProgress;
+                    _level.Value = remoteLevelData.Value;
                     _totalProgressPoints.Value = remoteProgressPoints;
                     
                     ProgressChanged(this, new ProgressChangedEventArgs(oldLevel, _level.Value, 

@@ -141,11 +141,9 @@ namespace ZenteNix.Neon
 			{
 				try
 				{
-					// Select is lazy, so a bad entry throws during the loop below, not here; that
-					// throw escapes the per-machine catch because it happens while fetching the
-					// next item.
+					// Read in full here, so a bad entry keeps the default order.
 					machineOrder = ((IList<object>) configOrder)
-						.Select(MachineProperties.FromJson);
+						.Select(MachineProperties.FromJson).ToList();
 				}
 				catch (Exception e)
 				{

@@ -59,7 +59,6 @@ namespace ZenteNix.Neon
 
 		private Player _player;
 		private readonly System.Random _rng = new System.Random();
-		private int _lastBet;
 
 		private int _remainingSpinsUntilRatingFlowWin;
 
@@ -96,7 +95,6 @@ namespace ZenteNix.Neon
 			// back later in DoSpin.
 			if(_player.Wallet.Coins >= bet)
 			{
-				_lastBet = bet;
 				var assist = PlayerAssistance.Instance.GetAssist(
 					new KeyValuePair<string, double>("bet", bet));
 				// Read before the spin so the jackpot chance uses the count as it was before any
@@ -146,14 +144,19 @@ namespace ZenteNix.Neon
 					
 						if(UnityEngine.Random.Range(0.0f, 1.0f) <= chance)
 						{
-							var jackpotAppointment = Player.Instance.JackpotSchedule.RedeemJackpot(-1);
+							var jackpotAppointment = Player.Instance.JackpotSchedule.PeekJackpot(-1);
 							result = _machineSpec.ForcedWinSpin(
 								bet, _rng, jackpotAppointment.MinWin, jackpotAppointment.MaxWin);
 							
-							EventTracker.Instance.SendEvent("Jackpot", new Dictionary<string, object>{
-								{ "MinWin", jackpotAppointment.MinWin },
-								{ "MaxWin", jackpotAppointment.MaxWin },
-							});
+							// Redeemed only when a win fits its range; else it stays for a later spin.
+							if (result != null)
+							{
+								Player.Instance.JackpotSchedule.RedeemJackpot(-1);
+								EventTracker.Instance.SendEvent("Jackpot", new Dictionary<string, object>{
+									{ "MinWin", jackpotAppointment.MinWin },
+									{ "MaxWin", jackpotAppointment.MaxWin },
+								});
+							}
 						}
 					}
 
@@ -210,7 +213,7 @@ namespace ZenteNix.Neon
 
 		/// <summary>
 		/// Credits winnings at once only when there is no coin animation; XP is added after the
-		/// reels finish, based on the last accepted bet.
+		/// reels finish, based on the spin's own bet.
 		/// </summary>
 		private IEnumerator DoSpin(SpinResult result, bool isExciting, bool showRatingFlow)
 		{
@@ -237,7 +240,7 @@ namespace ZenteNix.Neon
 			yield return StartCoroutine(_machineDisplay.SpinToResult(result,
 				coinCountAnimator, isExciting));
 			_player.Progression.Experience.TotalProgressPoints += (int) 
-				(_machineSpec.XpPerBetCoin * _lastBet);
+				(_machineSpec.XpPerBetCoin * result.Bet);
 		}
 
 		#endregion

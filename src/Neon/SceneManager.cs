@@ -332,8 +332,8 @@ namespace ZenteNix.Neon
                         // parent has a RectTransform.
                         var shouldStretch = rect != null && rect.anchorMin == Vector2.zero && rect.anchorMax == Vector2.one && rectParent != null && (rectParent as RectTransform) != null;
 
-                        // reparent manifest
-                        DestroyImmediate(manifest.transform.parent.gameObject);
+                        // reparent manifest, then destroy its old parent
+                        var oldParent = manifest.transform.parent.gameObject;
 
                         int siblingIndex = 0;
 
@@ -357,6 +357,7 @@ namespace ZenteNix.Neon
 
                         manifest.transform.SetParent(loadedInstance.transform, false);
                         manifest.transform.SetSiblingIndex(siblingIndex);
+                        DestroyImmediate(oldParent);
                     }
 
                 }
