@@ -80,7 +80,7 @@ namespace ZenteNix.IAP {
       });
     }
 
-    public PlatformSku GetSkyByProduct(Product product) {
+    public PlatformSku GetSkuByProduct(Product product) {
       return Platform.GetSkuFromProduct(product);
     }
 

@@ -51,7 +51,7 @@ namespace ZenteNix.Neon
                 com.adjust.sdk.AdjustEvent adEvent = new com.adjust.sdk.AdjustEvent(CurrentPlatform.IapEventId);
 
                 // get amount
-                var usdCents = IapManager.Instance.GetSkyByProduct(IapManager.Instance.GetProductBySku(e.PurchasedProduct.Sku)).UsdCents;
+                var usdCents = IapManager.Instance.GetSkuByProduct(IapManager.Instance.GetProductBySku(e.PurchasedProduct.Sku)).UsdCents;
 
                 // Converts cents to dollars with floating division, so 499 cents is 4.99.
                 adEvent.setRevenue(usdCents / 100.0, "USD");

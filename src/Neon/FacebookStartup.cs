@@ -26,7 +26,7 @@ namespace ZenteNix.Neon
         public void Initialize()
         {
             IapManager.Instance.PurchaseComplete += OnPurchaseComplete;
-            NotificationManager.Instance.NotificationReceived += OnNotificationRecieved;
+            NotificationManager.Instance.NotificationReceived += OnNotificationReceived;
 
             Activate(() =>
             {
@@ -49,13 +49,13 @@ namespace ZenteNix.Neon
         {
             if (e.Succeeded)
             {
-                var amountUsdCents = IapManager.Instance.GetSkyByProduct(IapManager.Instance.GetProductBySku(e.PurchasedProduct.Sku)).UsdCents;
+                var amountUsdCents = IapManager.Instance.GetSkuByProduct(IapManager.Instance.GetProductBySku(e.PurchasedProduct.Sku)).UsdCents;
                 // Converts cents to dollars and then to float, so 199 cents is 1.99f.
                 FB.LogPurchase((float) (amountUsdCents / 100.0), "USD");
             }
         }
 
-        private void OnNotificationRecieved(object sender, NotificationManager.NotificationReceivedEventArgs e)
+        private void OnNotificationReceived(object sender, NotificationManager.NotificationReceivedEventArgs e)
         {
             if (_log)
                 Debug.Log(string.Format("[FacebookStartup] Notification received. Message: {0}\nUserInfo: {1}", e.Message, MiniJSON.Json.Serialize(e.UserInfo)));

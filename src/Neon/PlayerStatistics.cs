@@ -42,7 +42,7 @@ namespace ZenteNix.Neon {
 
         void OnPurchaseComplete(object sender, PurchaseCompleteEventArgs e) {
             if (e.Succeeded) {
-                _totalSpend += IapManager.Instance.GetSkyByProduct(IapManager.Instance.GetProductBySku(e.PurchasedProduct.Sku)).UsdCents;
+                _totalSpend += IapManager.Instance.GetSkuByProduct(IapManager.Instance.GetProductBySku(e.PurchasedProduct.Sku)).UsdCents;
                 _lastSpendDate = DateTime.UtcNow;
                 Dirty();
             }
