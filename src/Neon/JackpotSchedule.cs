@@ -109,7 +109,7 @@ namespace ZenteNix.Neon {
             var appts = _fixedAppointments.Concat(_scheduledAppts).Where(x => x.Level == playerLevel).ToArray();
             // Redeemed counts are subtracted from all appointments at the level, so the result can
             // go negative once redemptions exceed appointments.
-            return appts?.Length - _jackpotCounts.GetValue(playerLevel, 0) ?? 0;
+            return appts.Length - _jackpotCounts.GetValue(playerLevel, 0);
         }
         
         /// <summary>
@@ -192,12 +192,11 @@ namespace ZenteNix.Neon {
                 
                 // Dictionary keys come back from JSON as strings, so each key is converted back to
                 // the level number.
-                var dict2 = dict["jackpot-counts"] as Dictionary<string, object> ??
+                var counts = dict["jackpot-counts"] as Dictionary<string, object> ??
                             new Dictionary<string, object>();
-                _jackpotCounts = new Dictionary<int, int>(dict2.Count);
-                foreach (var kvp in dict2) {
-                    var value = Convert.ToInt32(kvp.Value);
-                    _jackpotCounts[Convert.ToInt32(kvp.Key)] = value;
+                _jackpotCounts = new Dictionary<int, int>(counts.Count);
+                foreach (var kvp in counts) {
+                    _jackpotCounts[Convert.ToInt32(kvp.Key)] = Convert.ToInt32(kvp.Value);
                 }
             }
         }
@@ -207,21 +206,20 @@ namespace ZenteNix.Neon {
             var baseDict = baseData as Dictionary<string, object>;
             if (remoteDict != null) {
                 // Only jackpot counts are merged; the remote scheduled appointments are not taken.
-                var dict = remoteDict["jackpot-counts"] as Dictionary<string, object>;
+                var counts = remoteDict["jackpot-counts"] as Dictionary<string, object>;
                 // If the base data has more entries in "jackpot-counts" then that's preferred
                 if (baseDict != null) {
-                    var dict2 = baseDict["jackpot-counts"] as Dictionary<string, object>;
+                    var baseCounts = baseDict["jackpot-counts"] as Dictionary<string, object>;
                     // Whichever copy has more distinct levels wins as a whole; per-level counts
                     // are not compared or combined.
-                    if (dict2.Count > dict.Count) {
-                        dict = dict2;
+                    if (baseCounts.Count > counts.Count) {
+                        counts = baseCounts;
                     }
                 }
                 
-                _jackpotCounts = new Dictionary<int, int>(dict.Count);
-                foreach (var kvp in dict) {
-                    var value = Convert.ToInt32(kvp.Value);
-                    _jackpotCounts[Convert.ToInt32(kvp.Key)] = value;
+                _jackpotCounts = new Dictionary<int, int>(counts.Count);
+                foreach (var kvp in counts) {
+                    _jackpotCounts[Convert.ToInt32(kvp.Key)] = Convert.ToInt32(kvp.Value);
                 }
             }
         }

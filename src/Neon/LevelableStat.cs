@@ -161,14 +161,14 @@ namespace ZenteNix.Neon {
                     _level.Deserialize(level);
                 }
                 
-                var temp = dict.GetValue("progress", (double) 0);
+                var storedProgress = dict.GetValue("progress", (double) 0);
                 double progress;
                 // A whole-number fraction such as 0 or 1 can come back from JSON as long rather
                 // than double.
-                if (temp is long) {
-                    progress = (long) temp;
+                if (storedProgress is long) {
+                    progress = (long) storedProgress;
                 } else {
-                    progress = (double) temp;
+                    progress = (double) storedProgress;
                 }
                 // The point total is rebuilt from level and fraction using the current requirement
                 // table.

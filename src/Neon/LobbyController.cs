@@ -157,9 +157,9 @@ namespace ZenteNix.Neon
 				try
 				{
 					// The lambda captures this local, so each button launches its own machine.
-					var msId = machine.MachineId; // Copy to local variable to avoid closure issues
-					_machineProvider.InstantiateMachine(machine.MachineId, _machinesContainer,
-						machine.RequiredLevel, () => LoadMachineByName(msId));
+					var machineId = machine.MachineId; // Copy to local variable to avoid closure issues
+					_machineProvider.InstantiateMachine(machineId, _machinesContainer,
+						machine.RequiredLevel, () => LoadMachineByName(machineId));
 				}
 				catch (Exception e)
 				{

@@ -62,9 +62,9 @@ namespace ZenteNix.Neon
 
         public void Initialize(Machine machineSpec)
         {
-            for (int a = 0; a < _reels.Length; ++a)
+            for (int i = 0; i < _reels.Length; ++i)
             {
-                _reels[a].Initialize(machineSpec.Reels[a], machineSpec.Symbols);
+                _reels[i].Initialize(machineSpec.Reels[i], machineSpec.Symbols);
             }
 
             _winText.text = string.Format(_winTextFormat, 0);
@@ -151,7 +151,7 @@ namespace ZenteNix.Neon
                 passCounts[passCounts.Length - 1] += _nearMissAdditionalPasses;
             }
 
-            var spinRoutines = new ZenteNix.UnityUtilities.MultiCoroutine(_reels.Select((x, a) => x.SpinToIndex(result.StopIndices[a], passCounts[a])).ToArray(), this);
+            var spinRoutines = new ZenteNix.UnityUtilities.MultiCoroutine(_reels.Select((x, i) => x.SpinToIndex(result.StopIndices[i], passCounts[i])).ToArray(), this);
 
             spinRoutines.CoroutineFinished += (sender, e) =>
             {
