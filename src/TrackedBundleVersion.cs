@@ -52,7 +52,7 @@ public class TrackedBundleVersion
 	public static readonly TrackedBundleVersionInfo Version_1_8_5    = new TrackedBundleVersionInfo("1.8.5"   , 33);
 	public static readonly TrackedBundleVersionInfo Version_1_8_6    = new TrackedBundleVersionInfo("1.8.6"   , 34);
 	public static readonly TrackedBundleVersionInfo Version_1_8_7    = new TrackedBundleVersionInfo("1.8.7"   , 35);
-	// second argument to TrackedVersionInfo should always be the
+	// second argument to TrackedBundleVersionInfo should always be the
 	// id of the previous version + 1
 
 	public TrackedBundleVersionInfo current = Version_1_8_7;

@@ -308,8 +308,7 @@ namespace ZenteNix.Neon
 
                 var manifests = new List<SceneManifest>(4);
 
-                GameObject[] gameObjects = scene.GetRootGameObjects();
-                var rootObjects = gameObjects.AsEnumerable();
+                var rootObjects = scene.GetRootGameObjects();
 
                 foreach (var rootObject in rootObjects)
                     manifests.AddRange(rootObject.GetComponentsInChildren<SceneManifest>());
@@ -330,7 +329,7 @@ namespace ZenteNix.Neon
                         var rectParent = manifest.transform.parent != null ? manifest.transform.parent.GetComponent<RectTransform>() : null;
                         // Stretching happens only when the manifest's anchors span 0..1 and its
                         // parent has a RectTransform.
-                        var shouldStretch = rect != null && rect.anchorMin == Vector2.zero && rect.anchorMax == Vector2.one && rectParent != null && (rectParent as RectTransform) != null;
+                        var shouldStretch = rect != null && rect.anchorMin == Vector2.zero && rect.anchorMax == Vector2.one && rectParent != null;
 
                         // reparent manifest, then destroy its old parent
                         var oldParent = manifest.transform.parent.gameObject;

@@ -83,7 +83,7 @@ namespace ZenteNix.Neon
 			// Time counts from Start, so it includes the splash wait.
 			EventTracker.Instance.SendEvent("Loaded", new Dictionary<string, object>
 			{
-				{"Time", (double)(DateTime.UtcNow - _startTime).TotalSeconds}
+				{"Time", (DateTime.UtcNow - _startTime).TotalSeconds}
 			});
 
 			EventTracker.Instance.SendEvent(_startupFinishedEvent);
