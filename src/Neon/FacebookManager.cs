@@ -32,15 +32,7 @@ namespace ZenteNix.Neon
 			{
 				if (FacebookFeaturesEnabled)
 				{
-					// Writing unlocks once the configured days have passed since first run. With
-					// the default 1.0, a first run at 09:00 allows writes from 09:00 the next day,
-					// and fractions such as 0.5 give 12 hours.
-					double minDaysInstalled = RuntimeConfiguration.Instance.GetDoubleValue("Facebook.MinDaysInstalledForWrite", 1.0);
-					_cloudStorageProvider = new FacebookCloudStorageProvider
-					{
-						WriteAllowed = (DateTime.UtcNow >= Player.Instance.Identity.FirstRunTime + TimeSpan.FromDays(minDaysInstalled))
-					};
-					_persistenceTracker.CloudStorageProvider = _cloudStorageProvider;
+					SetCloudStorageProvider();
 				}
 				else
 				{
@@ -70,12 +62,8 @@ namespace ZenteNix.Neon
 						{ "Source", source }
 					});
 
-					// set the cloud-storage provider to facebook, writing as Initialize allows
-					_cloudStorageProvider = new FacebookCloudStorageProvider
-					{
-						WriteAllowed = (DateTime.UtcNow >= Player.Instance.Identity.FirstRunTime + TimeSpan.FromDays(RuntimeConfiguration.Instance.GetDoubleValue("Facebook.MinDaysInstalledForWrite", 1.0)))
-					};
-					_persistenceTracker.CloudStorageProvider = _cloudStorageProvider;
+					// set the cloud-storage provider to facebook
+					SetCloudStorageProvider();
 				}
 
 				if (onComplete != null)
@@ -99,6 +87,19 @@ namespace ZenteNix.Neon
 			// clear the cloud-storage provider
 			_cloudStorageProvider = null;
 			_persistenceTracker.CloudStorageProvider = null;
+		}
+
+		private void SetCloudStorageProvider()
+		{
+			// Writing unlocks once the configured days have passed since first run. With
+			// the default 1.0, a first run at 09:00 allows writes from 09:00 the next day,
+			// and fractions such as 0.5 give 12 hours.
+			double minDaysInstalled = RuntimeConfiguration.Instance.GetDoubleValue("Facebook.MinDaysInstalledForWrite", 1.0);
+			_cloudStorageProvider = new FacebookCloudStorageProvider
+			{
+				WriteAllowed = (DateTime.UtcNow >= Player.Instance.Identity.FirstRunTime + TimeSpan.FromDays(minDaysInstalled))
+			};
+			_persistenceTracker.CloudStorageProvider = _cloudStorageProvider;
 		}
 	}
 }

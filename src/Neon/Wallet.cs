@@ -8,13 +8,11 @@ namespace ZenteNix.Neon {
     /// </summary>
     public class Wallet : MonoBehaviour, IJsonSerializable {
         public class CoinsChangedEventArgs : EventArgs {
-            public CoinsChangedEventArgs(int oldCoins, int newCoins, string source) {
-                OldCoins = oldCoins;
+            public CoinsChangedEventArgs(int newCoins, string source) {
                 NewCoins = newCoins;
                 Source = source;
             }
 
-            public int OldCoins { get; private set; }
             public int NewCoins { get; private set; }
             public string Source { get; private set; }
         }
@@ -42,10 +40,9 @@ namespace ZenteNix.Neon {
         }
 
         public void ModifyCoins(int newBalance, string source) {
-            var oldCoins = Coins;
             _coins.Value = newBalance;
             _hasBalance = true;
-            CoinsChanged(this, new CoinsChangedEventArgs(oldCoins, newBalance, source));
+            CoinsChanged(this, new CoinsChangedEventArgs(newBalance, source));
             Dirtied(this, new DirtiedEventArgs(SerializationType.Local));
         }
 

@@ -14,17 +14,14 @@ namespace ZenteNix.UnityUtilities
 
         private readonly Func<IEnumerator> _routine;
 
-        private TrackedCoroutine(Func<IEnumerator> routine, string name)
+        private TrackedCoroutine(Func<IEnumerator> routine)
         {
             _routine = routine;
-            Name = name;
         }
-
-        public string Name { get; private set; }
 
         public static TrackedCoroutine Create(Func<IEnumerator> routine, string name)
         {
-            return new TrackedCoroutine(routine, name);
+            return new TrackedCoroutine(routine);
         }
 
         public void Run()
